@@ -1,0 +1,9 @@
+namespace TordaNix.Data
+{
+	public interface IDataset
+	{
+		IColumn[] Columns { get; }
+
+		int RowsCount { get; }
+	}
+}
