@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
 using System.Text;
+using TordaNix.Data;
+using TordaNix.Drivers;
 
 namespace TableauHyper.Tests
 {
@@ -41,6 +43,8 @@ namespace TableauHyper.Tests
 			}
 			return path;
 		}
+
+		public static IDataset Import(string path) => DriverFactory.GetImportDriver().ImportAsync(new ImportConfig(path)).Result.Single();
 
 		private static void WriteCell(BinaryWriter writer, object cell)
 		{
