@@ -49,7 +49,7 @@ namespace TableauHyper
 					{
 						cancellationToken.ThrowIfCancellationRequested();
 
-						connection.Catalog.CreateSchema(DEFAULT_SCHEMA_NAME);
+						connection.Catalog.CreateSchema(metadata.Schema);
 
 						TableDefinition tableDefinition = _CreateTableDefinition(DEFAULT_SCHEMA_NAME, DEFAULT_TABLE_NAME, metadata);
 
@@ -129,9 +129,10 @@ namespace TableauHyper
 
 		private static void _AddRows(Inserter inserter, IDataset dataset, TableMetadata metadata, CancellationToken cancellationToken)
 		{
-			// Dataset columns not named in the metadata are skipped; the earlier check guarantees
-			// every metadata column is present.
-			IColumn[] columns = Array.FindAll(dataset.Columns, c => metadata.ContainsKey(c.Name));
+			// The dataset's columns are taken in the metadata's order, as the table defines them;
+			// those not named in the metadata are skipped, and the earlier check guarantees every
+			// metadata column is present.
+			IColumn[] columns = metadata.Keys.Select(name => Array.Find(dataset.Columns, c => c.Name == name)).ToArray();
 
 			for (int rowIndex = 0; rowIndex < dataset.RowsCount; rowIndex++)
 			{

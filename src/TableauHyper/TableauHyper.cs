@@ -45,7 +45,7 @@ namespace TableauHyper
                 // every other type rather than ignored.
                 if (precision != null || scale != null)
                 {
-                    throw new ArgumentException("Precision or\and scale specified for a non-Numeric column " + name);
+                    throw new ArgumentException("Precision or\\and scale specified for a non-Numeric column " + name);
                 }
             }
 

@@ -43,13 +43,13 @@ namespace TableauHyper.Tests
 			("Amount", new object[] { 12.5m, 3m }, false));
 
 		[Fact]
-		public void ConvertsDsetToHyper()
+		public void ConvertsDsetToHyper_InMetadataSchemaAndColumnOrder()
 		{
 			this.WriteDset();
-			var (exitCode, errors) = this.Convert("<Table><Column><Name>Name</Name><Type>Text</Type></Column><Column><Name>Amount</Name><Type>Double</Type></Column></Table>");
+			var (exitCode, errors) = this.Convert("<Table Schema=\"Sales\" Name=\"Orders\"><Column><Name>Amount</Name><Type>Double</Type></Column><Column><Name>Name</Name><Type>Text</Type></Column></Table>");
 
 			Assert.True(exitCode == 0, errors);
-			Assert.Equal(new[] { "CREATE TABLE \"Extract\".\"Extract\" (\"Name\" TEXT, \"Amount\" DOUBLE PRECISION)", "Alice\t12.5", "Bob\t3" },
+			Assert.Equal(new[] { "CREATE TABLE \"Sales\".\"Orders\" (\"Amount\" DOUBLE PRECISION, \"Name\" TEXT)", "12.5\tAlice", "3\tBob" },
 				File.ReadAllLines(Path.Combine(this._folder, "out.hyper")));
 		}
 
