@@ -65,9 +65,9 @@ namespace TableauHyper
 		{
 			// Read DSET file
 			ImportConfig importConfig = new ImportConfig (filePath, cancellationToken);
-			// Blocks until the import finishes; a failure surfaces wrapped in an
-			// AggregateException.
-			IDataset[] datasets = DriverFactory.GetImportDriver ().ImportAsync (importConfig).Result;
+			// Blocks until the import finishes; a failure, a cancellation among them, surfaces
+			// unwrapped, not in an AggregateException.
+			IDataset[] datasets = DriverFactory.GetImportDriver ().ImportAsync (importConfig).GetAwaiter ().GetResult ();
 			return datasets;
 		}
 	}

@@ -138,9 +138,10 @@ namespace TableauHyper
                 }
                 return result;
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is OperationCanceledException))
             {
-                // Only the message is kept, so the inner exception and its stack are lost.
+                // Only the message is kept, so the inner exception and its stack are lost; a
+                // cancellation passes through unwrapped.
                 throw new Exception("Can't read metadata from file. " + ex.Message);
             }
         }
