@@ -67,8 +67,7 @@ namespace TableauHyper
 			ImportConfig importConfig = new ImportConfig (filePath, cancellationToken);
 			// Blocks until the import finishes; a failure, a cancellation among them, surfaces
 			// unwrapped, not in an AggregateException.
-			IDataset[] datasets = DriverFactory.GetImportDriver ().ImportAsync (importConfig).GetAwaiter ().GetResult ();
-			return datasets;
+			return DriverFactory.GetImportDriver ().ImportAsync (importConfig).GetAwaiter ().GetResult ();
 		}
 	}
 }
