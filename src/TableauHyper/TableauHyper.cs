@@ -154,8 +154,8 @@ namespace TableauHyper
             try
             {
                 var appPath = AppDomain.CurrentDomain.BaseDirectory;
-                var (commandLine, parameters) = ParametersParser.Parse(args);
-                var commandOptions = CommandOptionsBase.ResolveCommandOptions(commandLine, parameters, appPath);
+                var (command, parameters) = ParametersParser.Parse(args);
+                var commandOptions = CommandOptionsBase.ResolveCommandOptions(command, parameters, appPath);
                 // Exit codes are 0 for success, 10 for cancellation, 1 for bad arguments and 2 for
                 // any other error.
                 RunWithCancellation(commandOptions.CancellationEventName, commandOptions.ParentProcessId, cancellationToken =>
